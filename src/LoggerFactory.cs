@@ -449,9 +449,7 @@ namespace TorroVik
         /// <returns></returns>
         public static ILoggerWriter GetLogWriter()
         {
-            // This returns the LoggerImpl instance even after SetLogWriter has installed a
-            // different writer.
-            return LoggerImpl.Instance();
+            return mLoggerWriter;
         }
         /// <summary>
         /// 设置日志的写入器
@@ -474,12 +472,13 @@ namespace TorroVik
                 }
 
                 // The cast assumes every cached logger is a DefaultLog, which holds because only
-                // this class adds to the cache. The default logger is not in the cache and keeps
-                // its original writer.
+                // this class adds to the cache. The default logger is not in the cache, so it is
+                // pointed at the new writer here too.
                 foreach(ILogger logger in mLoggerCacheList.Values)
                 {
                     (logger as DefaultLog).RefWriter = mLoggerWriter;
                 }
+                (mDefaultLogger as DefaultLog).RefWriter = mLoggerWriter;
             }
             finally
             {

@@ -137,8 +137,8 @@ namespace TorroVik
         }
 
         /// <summary>
-        /// Dispose only sets the flag and wakes the thread; the thread then exits and writes
-        /// nothing still queued. The file writer is not closed here.
+        /// Dispose only sets the flag and wakes the thread; the thread writes what is still queued
+        /// before it exits. The file writer is not closed here.
         /// </summary>
         public void Dispose()
         {
@@ -408,7 +408,7 @@ namespace TorroVik
         {
             Console.WriteLine(">>>>>>>>>>>>>LoggerImpl::ThreadProc(start)>>>>>>>>>>>>>");
             var tmp = new StringBuilder();
-            while (!mIsDestoryed)
+            while (true)
             {
                 try
                 {

@@ -72,6 +72,9 @@ namespace TorroVik.Consumer
         {
             if (gLogger == null)
             {
+                // LoggerFactory's static constructor makes the hub, so it runs first; otherwise a
+                // consumer registered before LoggerFactory is used would get a second hub.
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(LoggerFactory).TypeHandle);
                 lock (typeof(LoggerImpl))
                 {
                     if (gLogger == null) { gLogger = new LoggerImpl(); }

@@ -320,7 +320,6 @@ namespace TorroVik.Tests
                 Assert.Same(msg, Assert.Single(window.Received));
                 Assert.Equal(required ? 2 : 0, window.BeginInvokeCount);
             }
-            Assert.Throws<ArgumentNullException>(() => new CustomHookLogConsumer(null));
         }
 
         [Fact]

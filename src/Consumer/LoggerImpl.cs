@@ -213,6 +213,8 @@ namespace TorroVik.Consumer
                         if (node.Value.GetLoggerType().Equals(t))
                         {
                             this.mLoggerList.Remove(node);
+                            // Closes the output, so a File output enabled again can open its file.
+                            node.Value.Dispose();
                             return;
                         }
                     }

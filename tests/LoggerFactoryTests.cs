@@ -272,18 +272,26 @@ namespace TorroVik.Tests
                 files.Remove_old_file();
                 Assert.False(File.Exists(ownOld));
                 Assert.True(File.Exists(otherOld));
-                Assert.False(File.Exists(otherOldName));
+                Assert.True(File.Exists(otherOldName));
                 Assert.True(File.Exists(otherRecent));
 
                 LoggerFactory.SetOnlyRemoveSelf(false);
                 files.Remove_old_file();
                 Assert.False(File.Exists(otherOld));
+                Assert.False(File.Exists(otherOldName));
                 Assert.True(File.Exists(otherRecent));
                 File.Delete(otherRecent);
+
+                // A folder set in LogPath, where the files are written, is cleaned too.
+                LoggerFactory.LogPath = Directory.CreateDirectory(Path.Combine(dir, "custom")).FullName;
+                string customOld = Files.Make(LoggerFactory.LogPath, "OtherApp_Log_20200101_0001.txt", 0);
+                files.Remove_old_file();
+                Assert.False(File.Exists(customOld));
             }
             finally
             {
                 LoggerFactory.SetOnlyRemoveSelf(false);
+                LoggerFactory.LogPath = dir;
             }
         }
 

@@ -160,12 +160,16 @@ namespace TorroVik.Consumer
         }
 
         /// <summary>
-        /// Deletes old files in the "Log" folder, shortening the retention period as free disk
-        /// space drops.
+        /// Deletes old files in the folder that openFile writes to, shortening the retention
+        /// period as free disk space drops.
         /// </summary>
         public void Remove_old_file()
         {
-            string logDir = Path.Combine(LoggerFactory.mLogPath, "Log");
+            string logDir = LoggerFactory.LogPath;
+            if (string.IsNullOrEmpty(logDir) || !Directory.Exists(logDir))
+            {
+                logDir = Path.Combine(LoggerFactory.mLogPath, "Log");
+            }
             if (!Directory.Exists(logDir))
             {
                 Console.WriteLine("Remove_old_file(), root dir not existing...");
@@ -205,7 +209,8 @@ namespace TorroVik.Consumer
             foreach (string file in Directory.EnumerateFiles(logDir))
             {
                 // Files written within the hold window are deleted only when their date part in
-                // the name is older than the cutoff; older files skip that test.
+                // the name is older than the cutoff; older files skip that test. With
+                // OnlyRemoveSelf, either kind is deleted only when it is this program's.
                 if (!checkLastWriteDate(file, holdHours))
                 {
                     string[] parts = Path.GetFileNameWithoutExtension(file).Split('_');
@@ -222,10 +227,11 @@ namespace TorroVik.Consumer
                     if (!int.TryParse(parts[dateIndex], out day) || day >= lastDay) continue;
                     Console.WriteLine("start remove file:" + file + ", day:" + day + ", " + parts[dateIndex] + ", last day:" + lastDay);
                 }
-                else if (LoggerImpl.Instance().OnlyRemoveSelf)
+                if (LoggerImpl.Instance().OnlyRemoveSelf)
                 {
-                    string[] parts = Path.GetFileNameWithoutExtension(file).Split('_');
-                    if (parts == null || parts.Length == 0 || string.Compare(parts[0], mAppName, true) != 0) continue;
+                    // The whole "<app>_Log_" prefix is compared, so an app name with underscores
+                    // matches too.
+                    if (!Path.GetFileName(file).StartsWith(mAppName + "_Log_", StringComparison.OrdinalIgnoreCase)) continue;
                 }
 
                 try

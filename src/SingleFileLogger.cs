@@ -121,10 +121,9 @@ namespace TorroVik
             }
             catch (Exception err)
             {
+                // LogPath keeps the fallback folder, and the queue, the event and the thread are
+                // still created below.
                 Console.WriteLine($"Directory.1.CreateDirectory failed:{err.ToString()}");
-                // An early return here leaves the queue, the event and the thread uncreated. Write
-                // then drops every message because mMessagesCache is null.
-                return;
             }
 
             mMessagesCache = new ConcurrentQueue<Args.LogMessage>();
@@ -138,7 +137,7 @@ namespace TorroVik
 
         /// <summary>
         /// Dispose only sets the flag and wakes the thread; the thread writes what is still queued
-        /// before it exits. The file writer is not closed here.
+        /// and closes the file writer before it exits.
         /// </summary>
         public void Dispose()
         {
@@ -449,6 +448,7 @@ namespace TorroVik
             }
             try
             {
+                _writer?.Close();
                 Remove_old_file();
             }
             catch (Exception) { }

@@ -52,12 +52,13 @@ namespace TorroVik
             //尝试从逻辑驱动器获取可用的文件存取目录
             try
             {
-                // The second logical drive is preferred when there is more than one (for example
-                // D:\ over C:\); otherwise the first is used.
+                // The second logical drive is preferred when there is more than one and it is a
+                // fixed disk, not an optical or removable one (for example D:\ over C:\);
+                // otherwise the first is used.
                 string[] drivers = Directory.GetLogicalDrives();
                 if (drivers != null && drivers.Length > 0)
                 {
-                    if (drivers.Length > 1)
+                    if (drivers.Length > 1 && new DriveInfo(drivers[1]).DriveType == DriveType.Fixed)
                     {
                         mLogPath = drivers[1];
                     }

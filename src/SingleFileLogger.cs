@@ -99,7 +99,9 @@ namespace TorroVik
                 // and the catch is taken.
                 if (drivers != null)
                 {
-                    if(drivers.Length > 1)
+                    // The second drive is taken only when it is a fixed disk, not an optical or
+                    // removable one.
+                    if(drivers.Length > 1 && new DriveInfo(drivers[1]).DriveType == DriveType.Fixed)
                     {
                         root = drivers[1];
                     }

@@ -185,8 +185,8 @@ namespace TorroVik.Consumer
                     }
                 }
 
-                // The consumer is built outside the lock, so two concurrent callers could both
-                // pass the check above and add the same type twice.
+                // The consumer is built outside the lock; the type is checked again under the lock
+                // below, so two concurrent callers cannot add the same type twice.
                 Consumer.ILoggerConsumer logger = null;
                 switch (t)
                 {
@@ -201,6 +201,7 @@ namespace TorroVik.Consumer
                 }
                 lock (this.mLoggerList)
                 {
+                    if (GetLoggerConsumer(t) != null) { return; }
                     this.mLoggerList.AddLast(logger);
                 }
             }

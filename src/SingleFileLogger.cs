@@ -130,11 +130,10 @@ namespace TorroVik
 
             mMessagesCache = new ConcurrentQueue<Args.LogMessage>();
             mSemaphore = new AutoResetEvent(false);
-            var Thread = new Thread(backgroundThreadProc);
+            var thread = new Thread(backgroundThreadProc);
 
-            Thread.IsBackground = true;
-            Thread.IsBackground = true;
-            Thread.Start();
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         /// <summary>

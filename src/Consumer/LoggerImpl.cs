@@ -114,7 +114,6 @@ namespace TorroVik.Consumer
             mFilterType = Category.Information | Category.Debug | Category.Warning | Category.Error | Category.Form;
 
             mThread = new System.Threading.Thread(backgroundThreadProc) { IsBackground = true, };
-            mThread.IsBackground = true;
             mThread.Priority = LoggerFactory.LogPriority;
             mThread.Start();        
         }
@@ -361,8 +360,6 @@ namespace TorroVik.Consumer
         private void write_log(System.Collections.Generic.List<Args.LogMessage> msg)
         {
             if (msg.Count == 0) { return; }
-
-            System.Diagnostics.Stopwatch tw = new System.Diagnostics.Stopwatch();
 
             lock (this.mLoggerList)
             {

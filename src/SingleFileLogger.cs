@@ -489,9 +489,8 @@ namespace TorroVik
                 // minutes after this second.
                 DateTime nextCheckTime = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
                 mNextCheckTimeTicks = nextCheckTime.AddMinutes(3).Ticks;
-                // mTimeSpan holds next midnight, so the file rolls at the first check after the
-                // day changes.
-                if (now.Ticks >= mTimeSpan)
+                // The file rolls at the first check after the day changes.
+                if (now.Ticks >= mNextMidnightTicks)
                 {
                     _writer.Flush();
                     _writer.Close();
@@ -534,7 +533,7 @@ namespace TorroVik
 
             var nowDateTime = DateTime.Now;
             DateTime today = new DateTime(nowDateTime.Year, nowDateTime.Month, nowDateTime.Day);
-            mTimeSpan = today.AddDays(1).Ticks;
+            mNextMidnightTicks = today.AddDays(1).Ticks;
 
             DateTime today2 = new DateTime(nowDateTime.Year, nowDateTime.Month, nowDateTime.Day, nowDateTime.Hour, nowDateTime.Minute, nowDateTime.Second);
             mNextCheckTimeTicks = today2.AddMinutes(3).Ticks;
@@ -569,7 +568,7 @@ namespace TorroVik
         #region File_log
         public const long MAX_FILE_LENGTH = 100 * 1024 * 1024; //100MB
         private string mLastFileName = string.Empty;
-        private long mTimeSpan = 0;
+        private long mNextMidnightTicks = 0;
 
         private long mNextCheckTimeTicks = 0;
 

@@ -17,7 +17,7 @@ namespace TorroVik.Consumer
     {
         private StreamWriter _writer;
         private readonly string mAppName;
-        private long mTimeSpan;
+        private long mNextMidnightTicks;
         private long mNextCheckTimeTicks;
 
         /// <summary>
@@ -76,9 +76,9 @@ namespace TorroVik.Consumer
                 if (now.Ticks <= mNextCheckTimeTicks) return;
                 mNextCheckTimeTicks = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second).AddMinutes(3).Ticks;
 
-                // mTimeSpan holds the next local midnight, so the first write after midnight
-                // closes the file and a new dated file is opened.
-                if (now.Ticks >= mTimeSpan)
+                // The first write after the next local midnight closes the file and a new dated
+                // file is opened.
+                if (now.Ticks >= mNextMidnightTicks)
                 {
                     _writer.Flush();
                     _writer.Close();
@@ -119,7 +119,7 @@ namespace TorroVik.Consumer
             DateTime openTime = DateTime.Now;
             // For example, a file opened at 14:05 on a given day gets a rollover at 00:00 on the
             // next day.
-            mTimeSpan = new DateTime(openTime.Year, openTime.Month, openTime.Day).AddDays(1).Ticks;
+            mNextMidnightTicks = new DateTime(openTime.Year, openTime.Month, openTime.Day).AddDays(1).Ticks;
             mNextCheckTimeTicks = new DateTime(openTime.Year, openTime.Month, openTime.Day, openTime.Hour, openTime.Minute, openTime.Second).AddMinutes(3).Ticks;
 
             // The minute in the name keeps a file opened by a size rollover on the same day

@@ -87,9 +87,9 @@ namespace TorroVik.Consumer
         public int MaxCacheLogCount { get;private set; } = 5000;
         public int BatchWriteCount { get;private set; } = 50;
         /// <summary>
-        /// 102400 * 1024 = 104,857,600 bytes, i.e. 100 MiB per file.
+        /// 104,857,600 bytes, i.e. 100 MiB per file.
         /// </summary>
-        public long MaxSingleFileSize { get;internal set; } = 102400 * 1024;
+        public long MaxSingleFileSize { get;internal set; } = FileLogger.MAX_FILE_LENGTH;
 
         private LoggerImpl()
         {
@@ -101,7 +101,7 @@ namespace TorroVik.Consumer
 
             OnlyRemoveSelf = false;
             AutoFilterRepeat = false;
-            MaxSingleFileSize = 102400 * 1024;
+            MaxSingleFileSize = FileLogger.MAX_FILE_LENGTH;
 
             mIsDestoryed = false;
             mMessagesCache = new System.Collections.Concurrent.ConcurrentQueue<Args.LogMessage>();

@@ -535,8 +535,8 @@ namespace TorroVik
             DateTime today = new DateTime(nowDateTime.Year, nowDateTime.Month, nowDateTime.Day);
             mNextMidnightTicks = today.AddDays(1).Ticks;
 
-            DateTime today2 = new DateTime(nowDateTime.Year, nowDateTime.Month, nowDateTime.Day, nowDateTime.Hour, nowDateTime.Minute, nowDateTime.Second);
-            mNextCheckTimeTicks = today2.AddMinutes(3).Ticks;
+            DateTime nowToSecond = new DateTime(nowDateTime.Year, nowDateTime.Month, nowDateTime.Day, nowDateTime.Hour, nowDateTime.Minute, nowDateTime.Second);
+            mNextCheckTimeTicks = nowToSecond.AddMinutes(3).Ticks;
 
             // The name ends in yyyyMMdd_HHmm, for example App_Log_20240305_1402.txt.
             // Remove_old_file parses the date part of this name back out.
@@ -597,9 +597,9 @@ namespace TorroVik
                 // deleted.
                 if (!checkLastWriteDate(it, max_hours))
                 {
-                    string[] days1 = Path.GetFileNameWithoutExtension(it).Split('_');
-                    if (days1 == null
-                        || days1.Length == 0)
+                    string[] parts = Path.GetFileNameWithoutExtension(it).Split('_');
+                    if (parts == null
+                        || parts.Length == 0)
                     {
                         continue;
                     }
@@ -608,27 +608,27 @@ namespace TorroVik
                     // Fewer than 3 parts means part 0 is taken as the date. Exactly 3, as in
                     // App_Log_20240305, means part 2. With more, the second-to-last part is used,
                     // which is the yyyyMMdd in App_Log_20240305_1402.
-                    if (days1.Length < 3)
+                    if (parts.Length < 3)
                     {
                         index = 0;
                     }
-                    else if (days1.Length == 3)
+                    else if (parts.Length == 3)
                     {
                         index = 2;
                     }
                     else
                     {
-                        index = days1.Length - 2;
+                        index = parts.Length - 2;
                     }
                     // A part that is not a number keeps the file, which protects files not made by
                     // this logger.
-                    if (!int.TryParse(days1[index], out day)
+                    if (!int.TryParse(parts[index], out day)
                         || day >= lastday)
                     {
                         continue;
                     }
 
-                    Console.WriteLine("start remove file:" + it + ", day:" + day + ", " + days1[index] + ", last day:" + lastday);
+                    Console.WriteLine("start remove file:" + it + ", day:" + day + ", " + parts[index] + ", last day:" + lastday);
                 }
                 // Every file in the folder is a candidate, not only this program's logs. A file
                 // that is still open, such as the current log, fails to delete, and the error only
@@ -637,9 +637,9 @@ namespace TorroVik
                 {
                     File.Delete(it);
                 }
-                catch (Exception exp1)
+                catch (Exception exp)
                 {
-                    Console.WriteLine("remove file:" + it + ", exception:" + exp1.ToString());
+                    Console.WriteLine("remove file:" + it + ", exception:" + exp.ToString());
                 }
             }
         }
@@ -648,10 +648,10 @@ namespace TorroVik
         {
             try
             {
-                FileInfo _f = new FileInfo(file);
+                FileInfo info = new FileInfo(file);
                 // Time is measured from the last write, so a file that is still being appended to
                 // is kept.
-                if (DateTime.Now.Subtract(_f.LastWriteTime).TotalHours >= max_hours)
+                if (DateTime.Now.Subtract(info.LastWriteTime).TotalHours >= max_hours)
                 {
                     return true;
                 }

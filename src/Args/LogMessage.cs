@@ -60,8 +60,7 @@ namespace TorroVik.Args
                     new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(TorroVik.Args.LogMessage));
                 using (MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(str)))
                 {
-                    TorroVik.Args.LogMessage info = (TorroVik.Args.LogMessage)des.ReadObject(ms);
-                    return info;
+                    return (TorroVik.Args.LogMessage)des.ReadObject(ms);
                 }
             }
             catch (Exception ex)

@@ -40,12 +40,12 @@ namespace TorroVik.Consumer
 
         public override void Write(Args.LogMessage args)
         {
-            System.ComponentModel.ISynchronizeInvoke mFormHook = mCallbackListener as System.ComponentModel.ISynchronizeInvoke;
+            System.ComponentModel.ISynchronizeInvoke invoker = mCallbackListener as System.ComponentModel.ISynchronizeInvoke;
             // BeginInvoke queues the call without waiting, so a busy or blocked UI thread never
             // stalls the logging thread; messages arrive later and in queue order.
-            if (mFormHook != null && mFormHook.InvokeRequired)
+            if (invoker != null && invoker.InvokeRequired)
             {
-                mFormHook.BeginInvoke(new FormLogConsumer.OnLoggerMessageCallback(mCallbackListener.NotifyLoggerMessageCallback), new object[] { args });
+                invoker.BeginInvoke(new FormLogConsumer.OnLoggerMessageCallback(mCallbackListener.NotifyLoggerMessageCallback), new object[] { args });
             }
             else
             {

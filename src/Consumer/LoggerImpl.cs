@@ -394,8 +394,7 @@ namespace TorroVik.Consumer
                         // then 5, then 2, then 1.
                         if ((node.Value.GetLoggerType() == LoggerConsumerType.File) && (ex2 is System.IO.IOException))
                         {
-                            var drvs = System.IO.DriveInfo.GetDrives();
-                            foreach (System.IO.DriveInfo di in drvs)
+                            foreach (System.IO.DriveInfo di in System.IO.DriveInfo.GetDrives())
                             {
                                 if (string.Compare(di.Name, System.IO.Directory.GetDirectoryRoot(LoggerFactory.mLogPath), true) == 0)
                                 {
@@ -445,8 +444,7 @@ namespace TorroVik.Consumer
                         Console.WriteLine("LoggerImpl::write_log(), exception:" + ex2.ToString());
                         if ((node.Value.GetLoggerType() == LoggerConsumerType.File) && (ex2 is System.IO.IOException))
                         {
-                            var drvs = System.IO.DriveInfo.GetDrives();
-                            foreach (System.IO.DriveInfo di in drvs)
+                            foreach (System.IO.DriveInfo di in System.IO.DriveInfo.GetDrives())
                             {
                                 if (string.Compare(di.Name, System.IO.Directory.GetDirectoryRoot(LoggerFactory.mLogPath), true) == 0)
                                 {
@@ -603,11 +601,11 @@ namespace TorroVik.Consumer
         {
             long ticks = DateTime.Now.Ticks;
 
-            TimeSpan ts_2 = new TimeSpan(ticks);
-            ts_2 = ts_2.Subtract(new TimeSpan(mLastEntryRemoveTimeTicks));
+            TimeSpan sinceLastRemove = new TimeSpan(ticks);
+            sinceLastRemove = sinceLastRemove.Subtract(new TimeSpan(mLastEntryRemoveTimeTicks));
             // Runs at most once an hour; a zero last time (start-up, or a retention change) always
             // passes.
-            if (ts_2.TotalHours < 1) { return; }
+            if (sinceLastRemove.TotalHours < 1) { return; }
 
             this.mLastEntryRemoveTimeTicks = ticks;
             
